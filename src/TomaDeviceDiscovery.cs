@@ -88,7 +88,7 @@ namespace Obvoto.EyeTVNetstream
 			if (!found)
 			{
 				SetEventLog("MceFindPbdaIpDevices() FAILED", EventId.RunNetstreamDetection, EventLogEntryType.Warning, true);
-				changedDevice.Reason = TomaDeviceDiscovery.MceDeviceChange.ErrorUpnpEnumeration;
+				changedDevice.Reason = TomaDeviceDiscovery.MceDeviceChange.ErrorMceEnumeration;
 				return changedDevice;
 			}
 			mceDevices.SortByIpAddress();
