@@ -469,10 +469,12 @@ namespace Obvoto.EyeTVNetstream
 					{
 						RegistryKey deviceKey = rootKey.OpenSubKey(keyName);
 						TomaId id = MceGetDevice(keyName, ref deviceKey);
+						deviceKey?.Close();
 						id.Dump();
 
 						allDevices.Add(id);	// add to ALL device list (we do not always add to the TomaDevices list)
 					}
+					rootKey.Close();
 				}
 			}
 			catch (Exception e)
@@ -524,13 +526,13 @@ namespace Obvoto.EyeTVNetstream
 				p.StartInfo.UseShellExecute			= false;
 				p.StartInfo.CreateNoWindow			= true;
 				p.Start();
-				p.WaitForExit();
 				p.StandardOutput.ReadToEnd();
+				p.WaitForExit();
 
 				p.StartInfo.Arguments = "start ehRecvr";
 				p.Start();
-				p.WaitForExit();
 				p.StandardOutput.ReadToEnd();
+				p.WaitForExit();
 			}
 			catch (Exception e)
 			{
@@ -588,7 +590,9 @@ namespace Obvoto.EyeTVNetstream
 					{
 						RegistryKey deviceKey = rootKey.OpenSubKey(keyName);
 						string friendlyName = deviceKey.GetValue("FriendlyName", "").ToString();
+						deviceKey.Close();
 					}
+					rootKey.Close();
 				}
 			}
 			catch (Exception e)
@@ -630,6 +634,7 @@ namespace Obvoto.EyeTVNetstream
 					{
 						RegistryKey deviceKey = rootKey.OpenSubKey(keyName, true);
 						string friendlyName = deviceKey.GetValue("FriendlyName", "").ToString();
+						deviceKey.Close();
 						if (friendlyName.Contains(TomaId.DeviceName))
 						{
 							try
@@ -642,6 +647,7 @@ namespace Obvoto.EyeTVNetstream
 							}
 						}
 					}
+					rootKey.Close();
 				}
 			}
 			catch (Exception e)
@@ -675,8 +681,8 @@ namespace Obvoto.EyeTVNetstream
 				p.StartInfo.UseShellExecute			= false;
 				p.StartInfo.CreateNoWindow			= true;
 				p.Start();
-				p.WaitForExit();
 				p.StandardOutput.ReadToEnd();
+				p.WaitForExit();
 			}
 		}
 

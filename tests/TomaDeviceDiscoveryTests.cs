@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using Microsoft.Win32;
 using Xunit;
 
@@ -32,7 +33,7 @@ namespace Obvoto.EyeTVNetstream
 			Environment.SetEnvironmentVariable("windir", Root);
 			string ehprivjob = Path.Combine(Root, "ehome", "ehprivjob.exe");
 			Directory.CreateDirectory(Path.GetDirectoryName(ehprivjob));
-			File.WriteAllText(ehprivjob, "#!/bin/sh\necho \"$*\" > '" + DiscoveryMark + "'\n");
+			File.WriteAllText(ehprivjob, "#!/bin/sh\nseq 100000\necho \"$*\" > '" + DiscoveryMark + "'\n");
 			Process.Start("chmod", "+x " + ehprivjob).WaitForExit();
 		}
 
@@ -87,7 +88,9 @@ namespace Obvoto.EyeTVNetstream
 
 		static TomaDeviceDiscovery.MceDeviceChange Detect(out TomaId changedDevice)
 		{
-			TomaDeviceDiscovery.MceChangedDevice change = new TomaDeviceDiscovery().UpdateNetstreamDeviceList(false);
+			Task<TomaDeviceDiscovery.MceChangedDevice> run = Task.Run(() => new TomaDeviceDiscovery().UpdateNetstreamDeviceList(false));
+			Assert.True(run.Wait(30000), "detection hangs");
+			TomaDeviceDiscovery.MceChangedDevice change = run.Result;
 			changedDevice = change.ChangedDevice;
 			return change.Reason;
 		}
