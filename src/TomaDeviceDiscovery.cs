@@ -298,10 +298,10 @@ namespace Obvoto.EyeTVNetstream
 	
 			try
 			{
-				UPnPDeviceFinderClass	UPnPDeviceFinder	= new UPnPDeviceFinderClass();
-				IUPnPDevices			IUPnPDeviceCollection	= UPnPDeviceFinder.FindByType("urn:schemas-microsoft-com:device:tv:pbda:1", 0);
+				UPnPDeviceFinderClass	deviceFinder	= new UPnPDeviceFinderClass();
+				IUPnPDevices			devices			= deviceFinder.FindByType("urn:schemas-microsoft-com:device:tv:pbda:1", 0);
 
-				foreach (UPnPDevice device in IUPnPDeviceCollection)
+				foreach (UPnPDevice device in devices)
 				{
 					if (IsToma(device))
 					{
