@@ -3,8 +3,6 @@ using System.IO;
 using System.Net;
 using System.Diagnostics;
 using Microsoft.Win32;
-using System.ServiceProcess;
-using System.Runtime.InteropServices;
 using UPNPLib;
 
 
